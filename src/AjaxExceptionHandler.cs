@@ -41,9 +41,9 @@ public static class AjaxExceptionHandler
 
             context.Response.ContentType = "application/json";
 
-            using var writer = new StreamWriter(context.Response.Body);
+            using var writer = new StringWriter();
             new JsonSerializer().Serialize(writer, data);
-            await writer.FlushAsync().ConfigureAwait(false);
+            await context.Response.WriteAsync(writer.ToString()).ConfigureAwait(false);
         }
         else
         {

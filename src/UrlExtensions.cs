@@ -16,7 +16,7 @@ public static class UrlExtensions
     public static string Content(this IUrlHelper urlHelper, string contentPath, bool toAbsolute = false)
     {
         var result = urlHelper.Content(contentPath);
-        var absolutePath = urlHelper.ActionContext.HttpContext.Request.GetEncodedUrl();
+        var absolutePath = new Uri(new Uri(urlHelper.ActionContext.HttpContext.Request.GetEncodedUrl()), result).AbsoluteUri;
         return toAbsolute ? absolutePath : result;
     }
 
