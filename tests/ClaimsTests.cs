@@ -1,5 +1,4 @@
 using System.Security.Claims;
-using Quasar.Common.AspNetCore;
 
 namespace Quasar.Common.AspNetCore.Tests;
 

@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Newtonsoft.Json.Linq;
-using Quasar.Common.AspNetCore;
 
 namespace Quasar.Common.AspNetCore.Tests;
 
