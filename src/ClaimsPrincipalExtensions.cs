@@ -85,6 +85,11 @@ public static class ClaimsPrincipalExtensions
                 .ToList();
         }
 
+        if (!id.IsBlank())
+        {
+            lst = lst.Where(x => x.Item2 == id).ToList();
+        }
+
         var lstc = new List<(string Context, string Id)>();
         // Null contexts become empty strings in the returned list.
         lstc.AddRange(lst.Select(x => (x.Item1 ?? "", x.Item2 ?? "")));

@@ -60,6 +60,7 @@ public class ClaimsTests
 
         Assert.Equal([("Shop", "7")], user.GetContexts("shop"));
         Assert.Equal(("Shop", "7"), user.GetContext("SHOP"));
+        Assert.Equal(("Shop", "8"), User((Claims.Context, "Shop:7"), (Claims.Context, "Shop:8")).GetContext("Shop", "8"));
         Assert.Equal((null, null), user.GetContext("Office"));
     }
 

@@ -32,11 +32,12 @@ public class HomeController : Controller
         return RedirectToAction(nameof(Who));
     }
 
-    // /Home/Who?permission=orders.read&context=Shop
+    // /Home/Who?permission=orders.read&context=Shop&id=42
     public IActionResult Who()
     {
         var context = Request.GetParam<string>("context");
-        var (contextName, contextId) = User.GetContext(context);
+        var id = Request.GetParam<string>("id");
+        var (contextName, contextId) = User.GetContext(context, id);
         return Json(new
         {
             role = User.GetRole(),
@@ -46,7 +47,7 @@ public class HomeController : Controller
             permissions = User.GetPermissions(),
             isImpersonating = User.IsImpersonating(),
             originalUser = User.OriginalUser(),
-            contexts = User.GetContexts(context).Select(x => $"{x.Context}:{x.Id}"),
+            contexts = User.GetContexts(context, id).Select(x => $"{x.Context}:{x.Id}"),
             context = $"{contextName}:{contextId}"
         });
     }
