@@ -42,18 +42,17 @@ public static class ClaimsPrincipalExtensions
         user.Claims.FirstOrDefault(x => x.Type == ClaimTypes.Role)?.Value ?? "";
 
     public static IList<string> GetRoles(this ClaimsPrincipal user) =>
-        user.Claims?.Where(x => x.Type == ClaimTypes.Role)?.Select(x => x.Value)?.ToList() ?? [];
+        user.Claims?.Where(x => x.Type == ClaimTypes.Role).Select(x => x.Value).ToList() ?? [];
 
     public static bool IsInRole(this ClaimsPrincipal user, string role) =>
         user.HasClaim(x => x.Type == ClaimTypes.Role && x.Value == role);
 
     public static IList<string> GetPermissions(this ClaimsPrincipal user)
     {
-        var ps = new List<string>();
-        ps.AddRange(user.Claims
+        return user.Claims
             .Where(x => x.Type == Claims.Permission)
-            .Select(x => x.Value));
-        return ps;
+            .Select(x => x.Value)
+            .ToList();
     }
 
     public static IList<(string Context, string Id)> GetContexts(this ClaimsPrincipal user, string? context = null,
@@ -63,17 +62,17 @@ public static class ClaimsPrincipalExtensions
         // turned into blank, and no context claims are read.
         if (user.IsSuperAdmin())
         {
-            return [new ValueTuple<string, string>(context ?? "", id ?? "")];
+            return [(context ?? "", id ?? "")];
         }
 
-        var lst = user.Claims
+        var contexts = user.Claims
             .Where(x => x.Type == Claims.Context)
             .Select(x =>
             {
                 // A claim value of "Shop:42" yields ("Shop", "42") and "42" alone yields (null,
                 // "42"); empty parts are dropped, so "Shop::42" still yields ("Shop", "42").
                 var s = x.Value.Split(':', StringSplitOptions.RemoveEmptyEntries);
-                return (s.Length == 1 ? null : s.First(), s.Last());
+                return (Context: s.Length == 1 ? null : s.First(), Id: s.Last());
             })
             .ToList();
 
@@ -81,19 +80,17 @@ public static class ClaimsPrincipalExtensions
         {
             // Claims without a context part never match a requested context, and the comparison
             // ignores case under the current culture.
-            lst = lst.Where(x => x.Item1 != null && x.Item1.Equals(context, StringComparison.CurrentCultureIgnoreCase))
+            contexts = contexts.Where(x => x.Context != null && x.Context.Equals(context, StringComparison.CurrentCultureIgnoreCase))
                 .ToList();
         }
 
         if (!id.IsBlank())
         {
-            lst = lst.Where(x => x.Item2 == id).ToList();
+            contexts = contexts.Where(x => x.Id == id).ToList();
         }
 
-        var lstc = new List<(string Context, string Id)>();
         // Null contexts become empty strings in the returned list.
-        lstc.AddRange(lst.Select(x => (x.Item1 ?? "", x.Item2 ?? "")));
-        return lstc;
+        return contexts.Select(x => (x.Context ?? "", x.Id)).ToList();
     }
 
     public static (string? Context, string? Id) GetContext(this ClaimsPrincipal user, string? context = null
