@@ -46,15 +46,15 @@ public sealed class MultiLineHtmlString : IHtmlContent
 public static class HtmlExtensions
 {
     public static HtmlString AddResource(this IHtmlHelper htmlHelper, PageResourceType resourceType,
-        Func<object, HelperResult> Template, bool hideInAjaxRequests = false)
+        Func<object, HelperResult> template, bool hideInAjaxRequests = false)
     {
         // A null template adds and writes nothing.
-        if (htmlHelper.ViewContext.HttpContext.Request.IsAjax() && Template != null)
+        if (htmlHelper.ViewContext.HttpContext.Request.IsAjax() && template != null)
         {
             if (hideInAjaxRequests) return HtmlString.Empty;
-            htmlHelper.ViewContext.Writer.Write(Template(new object()));
+            htmlHelper.ViewContext.Writer.Write(template(new object()));
         }
-        else if (Template != null)
+        else if (template != null)
         {
             // The set is created on first use and stored, so later calls in the same request add
             // to it.
@@ -67,7 +67,7 @@ public static class HtmlExtensions
             using var writer = new StringWriter(CultureInfo.InvariantCulture);
             // The template is rendered to a string so that identical output from different views
             // collapses into one entry of the set.
-            Template(new object()).WriteTo(writer, HtmlEncoder.Default);
+            template(new object()).WriteTo(writer, HtmlEncoder.Default);
             multiLine.Add(writer.ToString());
         }
 
