@@ -32,7 +32,7 @@ public static class HttpRequestExtensions
                 return routeValue;
             }
 
-            if (request.RouteValues[name] is string str)
+            if (obj is string str)
             {
                 GenericConverter.TryParse(str, out value);
             }

@@ -16,8 +16,8 @@ public static class UrlExtensions
     public static string Content(this IUrlHelper urlHelper, string contentPath, bool toAbsolute = false)
     {
         var result = urlHelper.Content(contentPath);
-        var absolutePath = new Uri(new Uri(urlHelper.ActionContext.HttpContext.Request.GetEncodedUrl()), result).AbsoluteUri;
-        return toAbsolute ? absolutePath : result;
+        var absoluteUrl = new Uri(new Uri(urlHelper.ActionContext.HttpContext.Request.GetEncodedUrl()), result).AbsoluteUri;
+        return toAbsolute ? absoluteUrl : result;
     }
 
     public static IHtmlContent Current(this IUrlHelper helper, object? substitutes = null)
